@@ -1,0 +1,87 @@
+using System;
+using System.Web;
+using System.Collections;
+using NHibernate;
+using NHibernate.Type;
+using NHibernate.Cfg;
+using System.Reflection;
+using log4net;
+
+namespace Common.Data.Hibernate
+{
+	[Obsolete("Use SessionHolder instead")]
+	public class NHibernateHelper
+	{
+		private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+		public static ISession Session
+		{
+			get { return SessionHolder.Current; }
+		}
+
+		public static void CloseSession()
+		{
+			SessionHolder.CloseCurrentSession();
+		}
+
+		public static ISessionFactory SessionFactory
+		{
+			get
+			{
+				return SessionHolder.SessionFactory;
+			}
+		}
+
+		public static object Load(Type type, object id)
+		{
+			return SessionHolder.Current.Load(type, id);
+		}
+
+		public static IList LoadAll(Type type)
+		{
+			return SessionHolder.Template.LoadAll(type);
+		}
+
+		public static object Get(Type type, object id)
+		{
+			return SessionHolder.Current.Get(type, id);
+		}
+
+		public static void Save(object item)
+		{
+			SessionHolder.Template.Save(item);
+		}
+
+		public static void SaveOrUpdate(object item)
+		{
+			SessionHolder.Template.SaveOrUpdate(item);
+		}
+
+		public static void Update(object item)
+		{
+			SessionHolder.Template.Update(item);
+		}
+
+		public static void Delete(object item)
+		{
+			SessionHolder.Template.Delete(item);
+		}
+		
+		public static IList Find(string query, object[] values, IType[] types)
+		{
+			return SessionHolder.Current.Find(query, values, types);
+		}
+
+		public static IList Find(string query, object value1, IType type)
+		{
+			return SessionHolder.Current.Find(query, value1, type);
+		}
+
+		public static IList Find(string query)
+		{
+			return SessionHolder.Current.Find(query);
+		}
+	}
+
+	
+}
