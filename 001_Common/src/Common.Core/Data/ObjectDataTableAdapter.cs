@@ -8,7 +8,6 @@ using System.Data;
 using System.Reflection;
 using Spring.Expressions;
 using Spring.Objects;
-using Spring.Objects.Support;
 
 namespace Common.Data {
 	public class ObjectDataTableAdapter {

@@ -3,9 +3,9 @@ using System.ComponentModel;
 
 namespace Common.Util
 {
-	public class TypeUtils
+	public static class TypeUtils
 	{
-        public static object ChangeType(object value, Type conversionType)
+        public static object ChangeType(this object value, Type conversionType)
 		{
 			// Note: This if block was taken from Convert.ChangeType as is, and is needed here since we're
 			// checking properties on conversionType below. 

@@ -4,15 +4,14 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 using System.Web;
-using Common.Attributes;
 using log4net;
 using NHibernate;
 using NHibernate.Cfg;
-using NHibernate.Engine;
 using NHibernate.Mapping.Attributes;
 using NHibernate.Metadata;
 using NHibernate.Tool.hbm2ddl;
 using NHibernate.Type;
+using Configuration = NHibernate.Cfg.Configuration;
 
 namespace Common.Data.Hibernate
 {

@@ -300,7 +300,7 @@ namespace Common.Web.CustomControls
         protected virtual IClassMetadata GetMetadata(Type type)
         {
             if (!type.IsPrimitive && type != typeof(string)
-                && Session.SessionFactory.GetAllClassMetadata().Contains(type))
+                && Session.SessionFactory.GetAllClassMetadata().ContainsKey(type.FullName))
             {
                 return Session.SessionFactory.GetClassMetadata(type);
             }

@@ -69,17 +69,20 @@ namespace Common.Data.Hibernate
 		
 		public static IList Find(string query, object[] values, IType[] types)
 		{
-			return SessionHolder.Current.Find(query, values, types);
+			IQuery q = SessionHolder.Current.CreateQuery(query);
+			for (int i = 0; i < values.Length; i++)
+				q.SetParameter(i, values[i], types[i]);
+			return q.List();
 		}
 
 		public static IList Find(string query, object value1, IType type)
 		{
-			return SessionHolder.Current.Find(query, value1, type);
+			return Find(query, new object[] { value1 }, new IType[] { type });
 		}
 
 		public static IList Find(string query)
 		{
-			return SessionHolder.Current.Find(query);
+			return Find(query, new object[0], new IType[0]);
 		}
 	}
 
