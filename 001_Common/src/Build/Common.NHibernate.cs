@@ -420,7 +420,7 @@ namespace Common.Web.CustomControls
 				result = Activator.CreateInstance(DataObjectType);
 			
 			
-			OnObjectCreated(args);
+			OnObjectCreated(new NHibernateEntityEventArgs(result));
 			
 			return result;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using NHibernate;
 using NHibernate.Type;
@@ -36,6 +37,8 @@ namespace Common.Data.Hibernate
         {
             foreach (QueryParameter param in this)
             {
+                if (Array.IndexOf(query.NamedParameters, param.Name) < 0)
+                    continue;
                 if (param.Type == null)
                     query.SetParameter(param.Name, param.Value);
                 else

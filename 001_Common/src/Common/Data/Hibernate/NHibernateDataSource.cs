@@ -201,6 +201,8 @@ namespace Common.Web.CustomControls
             whereClauses.RemoveAll(
                 delegate(QueryFragment frag)
                 {
+                    if (!frag.Enabled) return true;
+                    if (frag.ParameterDependencies == null) return false;
                     foreach (string dependency in frag.ParameterDependencies)
                     {
                         if (dependency.StartsWith("!"))

@@ -15,6 +15,7 @@ namespace Common.Web.CustomControls
 		public object Entity
 		{
 			get { return _entity; }
+			set { _entity = value; }
 		}
 	}
 
