@@ -84,6 +84,9 @@ namespace Tests
 			Assert.Equal(new[] { "Apricot", "Apple" }, Names(source, null));
 			Assert.Equal(new[] { "Apple", "Apricot" }, Names(source, new DataSourceSelectArguments("Price")));
 			Assert.Throws<ArgumentException>(() => Select(source, new DataSourceSelectArguments("Name; delete from Product")));
+
+			source.SelectParameters["name"].DefaultValue = "";
+			Assert.Equal(4, Names(source, null).Count);
 		}
 
 		[Fact]

@@ -282,7 +282,8 @@ namespace Common.Web.CustomControls
                 {
                     if (paramType == null)
                     {
-                        paramType = NHibernateUtils.GetPropertyType(Session.SessionFactory, owner.DataObjectType, paramName);
+                        paramType = NHibernateUtils.GetPropertyType(Session.SessionFactory, owner.DataObjectType,
+                            parameterExtender != null && !string.IsNullOrEmpty(parameterExtender.PropertyName) ? parameterExtender.PropertyName : paramName);
                     }
                 }
                 queryParams.Add(new QueryParameter(paramName, paramValue, paramType));
