@@ -26,7 +26,7 @@ namespace Spring.Expressions
 			((IList)root)[Index(expression)] = newValue;
 		}
 
-		internal static int Index(string expression)
+		private static int Index(string expression)
 		{
 			return int.Parse(expression.Trim().TrimStart('[').TrimEnd(']'));
 		}
