@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using System.Web;
 using Common.Data.Hibernate;
+using Common.Web.CustomControls;
 using Common.Web.Module;
 using NHibernate;
 using Xunit;
@@ -64,6 +65,17 @@ namespace Tests
 			finally
 			{
 				SessionHolder.Interceptor = null;
+			}
+		}
+
+		[Fact]
+		public void DataSourceTakesTheSessionHandedInAtCreatingSession()
+		{
+			using (ISession other = SessionHolder.OpenSession())
+			{
+				NHibernateDataSource source = new NHibernateDataSource();
+				source.CreatingSession += delegate { source.Session = other; };
+				Assert.Same(other, source.Session);
 			}
 		}
 	}
