@@ -189,8 +189,9 @@ namespace Tests
 			View(source).Update(Values("Id", Apple.Id), Values("CategoryName", Veg.Id.ToString(), "Price", "3"),
 				Values("CategoryName", "Fruit", "Price", "1.5"), Done);
 			Assert.Equal(1, _affected);
-			Assert.Equal(Veg, Reload(Apple.Id).Category);
-			Assert.Equal(3m, Reload(Apple.Id).Price);
+			Product saved = Reload(Apple.Id);
+			Assert.Equal(Veg, saved.Category);
+			Assert.Equal(3m, saved.Price);
 		}
 
 		[Fact]
@@ -257,8 +258,9 @@ namespace Tests
 			};
 
 			View(source).Update(Values("Id", Apple.Id), Values("Name", "Red apple", "Price", "1.5"), Values("Name", "Apple", "Price", "1.5"), Done);
-			Assert.Equal(7m, Reload(Apple.Id).Price);
-			Assert.Equal("Red apple", Reload(Apple.Id).Name);
+			Product saved = Reload(Apple.Id);
+			Assert.Equal(7m, saved.Price);
+			Assert.Equal("Red apple", saved.Name);
 
 			source.Updating += delegate(object sender, NHibernateEntityCancelEventArgs e) { e.Cancel = true; };
 			View(source).Update(Values("Id", Apple.Id), Values("Name", "Pear"), Values("Name", "Red apple"), Done);
