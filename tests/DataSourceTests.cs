@@ -151,14 +151,14 @@ namespace Tests
 			source.DefaultSortExpression = "Name";
 			int counts = 0;
 			source.Selecting += delegate(object sender, NHibernateSelectingArgs e) {
-				if (e.ExecutingSelectCount) counts++;
+				if (e.ExecutingSelectCount) { counts++; e.Query += " and o.Name like 'B%'"; }
 				else e.Query = e.Query.Replace("from Product o", "from Product o where o.Price < 1");
 			};
 			DataSourceSelectArguments arguments = new DataSourceSelectArguments(0, 1);
 			arguments.RetrieveTotalRowCount = true;
 
 			Assert.Equal(new[] { "Banana" }, Names(source, arguments));
-			Assert.Equal(2, arguments.TotalRowCount);
+			Assert.Equal(1, arguments.TotalRowCount);
 			Assert.Equal(1, counts);
 
 			source.Selecting += delegate(object sender, NHibernateSelectingArgs e) { e.Cancel = true; };

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Common.Model;
 using Common.Util;
 using Xunit;
 
@@ -12,7 +14,8 @@ namespace Tests
 			Product a = new Product();
 			Product b = new Product();
 			Assert.False(a.IsPersisted);
-			Assert.Equal(a, b);
+			Assert.NotEqual(a, b);
+			Assert.Equal(2, new HashSet<IdentifiedObject<string>> { new IdentifiedObject<string>(), new IdentifiedObject<string>() }.Count);
 
 			a.Id = 3;
 			b.Id = 3;

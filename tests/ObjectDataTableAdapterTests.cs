@@ -33,8 +33,9 @@ namespace Tests
 			Assert.Equal("Column0", values.Columns[0].ColumnName);
 			Assert.Equal("b", values.Rows[1][0]);
 
-			DataTable arrays = new ObjectDataTableAdapter(new object[] { new object[] { 1, "x" }, new object[] { 2, "y" } }).GenerateDataTable();
+			DataTable arrays = new ObjectDataTableAdapter(new object[] { new object[] { null, "x" }, new object[] { 2, "y" } }).GenerateDataTable();
 			Assert.Equal(2, arrays.Columns.Count);
+			Assert.Equal(typeof(int), arrays.Columns[0].DataType);
 			Assert.Equal(2, arrays.Rows[1]["Column0"]);
 			Assert.Equal("y", arrays.Rows[1]["Column1"]);
 		}

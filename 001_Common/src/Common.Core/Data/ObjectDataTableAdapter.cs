@@ -193,7 +193,8 @@ namespace Common.Data {
 				}
 			}
 
-			// Populate the DataTable
+			// Populate the DataTable once the untyped columns have their types
+			List<object[]> rows = new List<object[]>();
 			foreach (object obj in _data) {
 				IObjectWrapper wrapper = obj != null ? new ObjectWrapper(obj) : new ObjectWrapper();
 				object[] row = new object[_internalMappings.Count];
@@ -210,8 +211,10 @@ namespace Common.Data {
 
 					row[columnCount++] = value;
 				}
-				dt.Rows.Add(row);
+				rows.Add(row);
 			}
+			foreach (object[] row in rows)
+				dt.Rows.Add(row);
 
 			return dt;
 		}

@@ -29,9 +29,9 @@ namespace Common.Model
 				return true;
 			else if (obj != null && GetType().IsInstanceOfType(obj))
 			{
-				// Two objects are equal if they have the same id and are of the same Type
+				// Two persisted objects are equal if they have the same id and are of the same Type
 				IdentifiedObject<IDType> that = (IdentifiedObject<IDType>)obj;
-				return EqualityComparer<IDType>.Default.Equals(this.Id, that.Id);
+				return IsPersisted && EqualityComparer<IDType>.Default.Equals(this.Id, that.Id);
 			}
 			else
 				return false;
@@ -39,7 +39,7 @@ namespace Common.Model
 
 		public override int GetHashCode()
 		{
-			int hashCode = Id.GetHashCode();
+			int hashCode = IsPersisted ? Id.GetHashCode() : base.GetHashCode();
 			return hashCode;
 		}
 		#endregion

@@ -490,9 +490,9 @@ namespace Common.Web.CustomControls
                         strCountQuery = "select Count(*) " + strCountQuery;
                         NHibernateSelectingArgs args_c = new NHibernateSelectingArgs(strCountQuery, queryParams, 
                             arguments, true);
+                        owner.OnSelecting(args_c);
                         strCountQuery = args_c.Query;
                         IQuery countQuery = Session.CreateQuery(strCountQuery);
-                        owner.OnSelecting(args_c);
                         if (args_c.Cancel)
                         {
                             arguments.TotalRowCount = -1;
