@@ -178,25 +178,25 @@ namespace Common.Web.CustomControls
 			get { return _whereFragments; }
 		}
 
-		private bool _AutoGenerateWhereClauseFromSelectParams = true;
+		private bool _autoGenerateWhereClauseFromSelectParams = true;
 		
 		[DefaultValue(true)]
 		[Description("Generate a WHERE clause fragment for each SelectParameter")]
 		[Category("Behavior")]
 		public virtual bool AutoGenerateWhereClauseFromSelectParams
 		{
-			get { return _AutoGenerateWhereClauseFromSelectParams; }
-			set { _AutoGenerateWhereClauseFromSelectParams = value; }
+			get { return _autoGenerateWhereClauseFromSelectParams; }
+			set { _autoGenerateWhereClauseFromSelectParams = value; }
 		}
 
-		private string _defaultOrderBy;
+		private string _defaultSortExpression;
 
 		[Category("Behavior")]
 		[Description("The sort expression that will be used if none are specified in the select arguments")]
 		public virtual string DefaultSortExpression
 		{
-			get { return _defaultOrderBy; }
-			set { _defaultOrderBy = value; }
+			get { return _defaultSortExpression; }
+			set { _defaultSortExpression = value; }
 		}
 		
 		private string _wildCardCharacter = "*";

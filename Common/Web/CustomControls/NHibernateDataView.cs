@@ -280,11 +280,8 @@ namespace Common.Web.CustomControls
                 }
                 if (paramValue == null && paramType == null)
                 {
-                    if (paramType == null)
-                    {
-                        paramType = NHibernateUtils.GetPropertyType(Session.SessionFactory, owner.DataObjectType,
-                            parameterExtender != null && !string.IsNullOrEmpty(parameterExtender.PropertyName) ? parameterExtender.PropertyName : paramName);
-                    }
+                    paramType = NHibernateUtils.GetPropertyType(Session.SessionFactory, owner.DataObjectType,
+                        parameterExtender != null && !string.IsNullOrEmpty(parameterExtender.PropertyName) ? parameterExtender.PropertyName : paramName);
                 }
                 queryParams.Add(new QueryParameter(paramName, paramValue, paramType));
             }
@@ -323,13 +320,13 @@ namespace Common.Web.CustomControls
                 if (metadata != null)
                 {
                     if (value == null) return null;
-                    Type _type = metadata.MappedClass;
-                    if (_type.IsAssignableFrom(value.GetType()))
+                    Type mappedClass = metadata.MappedClass;
+                    if (mappedClass.IsAssignableFrom(value.GetType()))
                         return value;
                     Type idType = metadata.IdentifierType.ReturnedClass;
                     if (value is string && string.IsNullOrEmpty((string)value)) return null;
-                    object _id = GetConvertedValue(value, idType);
-                    return Session.Load(_type, _id);
+                    object id = GetConvertedValue(value, idType);
+                    return Session.Load(mappedClass, id);
                 }
                 else return value.ChangeType(type);
             }
@@ -430,7 +427,7 @@ namespace Common.Web.CustomControls
             }
             else
             {
-                strQuery = strQuery = string.Format("select o from {0} o", owner.DataObjectType.Name);
+                strQuery = string.Format("select o from {0} o", owner.DataObjectType.Name);
             }
             if (strQuery.IndexOf(" where ", StringComparison.InvariantCultureIgnoreCase) < 0)
             {
@@ -469,9 +466,7 @@ namespace Common.Web.CustomControls
 
             queryParams.Apply(query);
 
-            IList result=null;
-            
-            result = query.List();
+            IList result = query.List();
 
 
             #region Pages
@@ -488,12 +483,12 @@ namespace Common.Web.CustomControls
                             strCountQuery = strCountQuery.Substring(0, idx);
                         }
                         strCountQuery = "select Count(*) " + strCountQuery;
-                        NHibernateSelectingArgs args_c = new NHibernateSelectingArgs(strCountQuery, queryParams, 
+                        NHibernateSelectingArgs countArgs = new NHibernateSelectingArgs(strCountQuery, queryParams, 
                             arguments, true);
-                        owner.OnSelecting(args_c);
-                        strCountQuery = args_c.Query;
+                        owner.OnSelecting(countArgs);
+                        strCountQuery = countArgs.Query;
                         IQuery countQuery = Session.CreateQuery(strCountQuery);
-                        if (args_c.Cancel)
+                        if (countArgs.Cancel)
                         {
                             arguments.TotalRowCount = -1;
                         }
@@ -603,8 +598,6 @@ namespace Common.Web.CustomControls
         protected override int ExecuteInsert(IDictionary values)
         {
             object obj = owner.CreateNewInstance();
-            Type objType = obj.GetType();
-
             foreach (string key in values.Keys)
             {
                 SetPropertyValue(obj, key, values[key]);
