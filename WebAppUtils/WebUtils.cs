@@ -48,9 +48,7 @@ namespace WebAppUtils
       private static string ConvertDate(DateTime date)
       {
          //yyyyMMdd
-         string x = "";
-         x += date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
-         string[] d = x.Split('/');
+         string[] d = date.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture).Split('/');
          string vistaDate = "";
          vistaDate += d[2];
          vistaDate += d[0];
@@ -72,7 +70,7 @@ namespace WebAppUtils
             {
                dc = new DataColumn(pi.Name, pi.PropertyType);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                dc = new DataColumn(pi.Name, typeof(object));
             }
@@ -88,7 +86,7 @@ namespace WebAppUtils
                {
                   oRow[pi.Name] = pi.GetValue(rec, null);
                }
-               catch (Exception e)
+               catch (Exception)
                {
                   oRow[pi.Name] = "";
                }
