@@ -183,13 +183,12 @@ namespace Common.Data {
 			DataTable dt = new DataTable();
 
 			foreach (PropertyColumn mapping in _internalMappings) {
-				PropertyColumn pm = mapping;
-				if (pm.Type == null)
-					dt.Columns.Add(pm.ColumnName);
+				if (mapping.Type == null)
+					dt.Columns.Add(mapping.ColumnName);
 				else {
-					Type type = GetDataTableStorageType(pm.Type);
+					Type type = GetDataTableStorageType(mapping.Type);
 
-					dt.Columns.Add(pm.ColumnName, type);
+					dt.Columns.Add(mapping.ColumnName, type);
 				}
 			}
 
@@ -200,12 +199,11 @@ namespace Common.Data {
 				object[] row = new object[_internalMappings.Count];
 				int columnCount = 0;
 				foreach (PropertyColumn mapping in _internalMappings) {
-					PropertyColumn pm = mapping;
-					object value = GetProperty(wrapper, pm);
+					object value = GetProperty(wrapper, mapping);
 
 					// If the column was undefined and we have a value,
 					// then set the column type
-					if (pm.Type == null && value != null) {
+					if (mapping.Type == null && value != null) {
 						dt.Columns[columnCount].DataType = GetDataTableStorageType(value.GetType());
 					}
 

@@ -39,8 +39,7 @@ namespace Common.Model
 
 		public override int GetHashCode()
 		{
-			int hashCode = IsPersisted ? Id.GetHashCode() : base.GetHashCode();
-			return hashCode;
+			return IsPersisted ? Id.GetHashCode() : base.GetHashCode();
 		}
 		#endregion
 	}

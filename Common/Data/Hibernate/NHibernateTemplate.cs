@@ -14,7 +14,7 @@ namespace Common.Data.Hibernate {
 		public virtual ISession Session { get { return _session; } set { _session = value; } }
 
     	public void DoInTransaction(Action<ISession> action) {
-    		Common.Data.Hibernate.NHibernateUtils.DoInTransaction(Session, action);
+    		NHibernateUtils.DoInTransaction(Session, action);
     	}
 
     	public void Save(object o) {

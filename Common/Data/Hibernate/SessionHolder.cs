@@ -33,9 +33,8 @@ namespace Common.Data.Hibernate {
 
         protected static ISession ClientSession {
             get {
-                ISession session = (ISession)Thread.GetData(
+                return (ISession)Thread.GetData(
                     Thread.GetNamedDataSlot(SESSION_KEY));
-                return session;
             }
             set {
                 Thread.SetData(

@@ -6,12 +6,12 @@ namespace Common.Web.CustomControls
 {
 	public class ControlParameterExtender : ControlParameter
 	{
-		private ParameterExtender _queryExtender = new ParameterExtender();
+		private ParameterExtender _parameterExtender = new ParameterExtender();
 
 		[Category("Behavior"), PersistenceMode(PersistenceMode.InnerProperty), DefaultValue((string)null), TypeConverter(typeof(ExpandableObjectConverter)), Description("Extra configuration about how select parameters should be handled")]
 		public ParameterExtender ParameterExtender
 		{
-			get { return _queryExtender; }
+			get { return _parameterExtender; }
 		}
 	}
 }
